@@ -1,0 +1,27 @@
+using BlazorPdf.Components;
+
+using Ishtar.Modals.Abstractions.Interfaces;
+
+namespace BlazorPdf.Extents;
+
+public static class ModalServiceExtent
+{
+    public static async Task<PDFViewerModal?> ShowPDF(
+        this IModalService service,
+        string title,
+        string pdfUrl,
+        string validationButton = "OK")
+    {
+
+        PDFViewerModal.PdfModalContext y = new PDFViewerModal.PdfModalContext()
+        {
+            Title = title,
+            PdfUrl = pdfUrl,
+            ValidationButton = validationButton,
+            CloseOnClickOutside = true,
+        };
+
+        return await service.ShowModal<PDFViewerModal, PDFViewerModal.PdfModalContext>(y);
+    }
+
+}

@@ -1,0 +1,7 @@
+namespace BlazorPdf;
+
+public enum Orientation
+{
+    Portrait,
+    Landscape
+}
