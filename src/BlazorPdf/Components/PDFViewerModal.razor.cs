@@ -1,5 +1,4 @@
 using BlazorModals.Models;
-using BlazorModals.Models.Enum;
 using Ishtar.Modals.Abstractions.Models;
 using Ishtar.Modals.Base;
 using Microsoft.AspNetCore.Components;

@@ -1,5 +1,4 @@
 using Anum.Blazor.JsStorage;
-using BlazorModals;
 using BlazorPanzoom;
 using Ishtar.Canvas.Base.Helpers;
 using Ishtar.Canvas.Base.JsInterop;
