@@ -27,6 +27,7 @@ public class ManagedCanvas : ComponentBase, IDisposable
     private readonly PeriodicTimer _redrawTimer = new(TimeSpan.FromMilliseconds(40));
     private ElementReference _canvasElement;
     private IJSObjectReference? _jsContext;
+    private bool _drawing;
 
     protected override void BuildRenderTree(RenderTreeBuilder builder)
     {
@@ -79,12 +80,21 @@ public class ManagedCanvas : ComponentBase, IDisposable
         }
     }
 
+    // One drawing at a time: what changes meanwhile is drawn at the next tick.
     private async Task Redraw()
     {
-        if (_jsContext == null) return;
-        await _jsContext.InvokeVoidAsync("clearRect", 0, 0, CurrentInternalWidth, CurrentInternalHeight);
-        foreach (var element in _elements.OrderBy(e => e is IBackgroundCanvasElement ? 0 : 1).ToList())
-            await element.Draw(this);
+        if (_jsContext == null || _drawing) return;
+        _drawing = true;
+        try
+        {
+            await _jsContext.InvokeVoidAsync("clearRect", 0, 0, CurrentInternalWidth, CurrentInternalHeight);
+            foreach (var element in _elements.OrderBy(e => e is IBackgroundCanvasElement ? 0 : 1).ToList())
+                await element.Draw(this);
+        }
+        finally
+        {
+            _drawing = false;
+        }
     }
 
     // Topmost element first; alreadyCatched turns true once one has caught the event.
