@@ -25,8 +25,7 @@ public class JSDownloadService : IJSDownloadService
         await using var blob = await _js.InvokeConstructorAsync("Blob", new object[] { memory.ToArray() }, new { type = contentType });
         var url = await _js.InvokeAsync<string>("URL.createObjectURL", blob);
         await using var link = await _js.InvokeAsync<IJSObjectReference>("document.createElement", "a");
-        await link.SetValueAsync("href", url);
-        await link.SetValueAsync("download", fileName);
+        await _js.InvokeVoidAsync("Object.assign", link, new { href = url, download = fileName });
         await link.InvokeVoidAsync("click");
         await _js.InvokeVoidAsync("URL.revokeObjectURL", url);
     }

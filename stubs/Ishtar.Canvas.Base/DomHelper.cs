@@ -18,7 +18,7 @@ public class DomHelper
         => await _js.InvokeAsync<IJSObjectReference>("Object", element);
 
     public async Task<T> GetProperty<T>(IJSObjectReference reference, string name)
-        => await reference.GetValueAsync<T>(name);
+        => await _js.InvokeAsync<T>("Reflect.get", reference, name);
 
     public async Task<IJSObjectReference> CreateElement(string tag)
         => await _js.InvokeAsync<IJSObjectReference>("document.createElement", tag);
