@@ -3,7 +3,6 @@ namespace Ishtar.Canvas.Base.Models.CanvasElements
 {
     public interface ICanvasElement
     {
-        string Id { get; }
         bool NeedToRedraw { get; }
         Task Draw(ManagedCanvas canvas);
     }
