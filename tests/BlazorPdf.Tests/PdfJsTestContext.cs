@@ -10,14 +10,11 @@ namespace BlazorPdf.Tests;
 // in a container of 305 x 405 (300 x 400 once the viewers take off their 5 pixels of borders), with the stand-ins' services.
 public abstract class PdfJsTestContext : BunitContext
 {
-    protected const string PdfInterop = "./_content/BlazorPdf/pdfInterop.js";
     protected readonly byte[] Pdf = { 37, 80, 68, 70 };
-    protected readonly BunitJSModuleInterop PdfJs;
 
     protected PdfJsTestContext()
     {
         JSInterop.Mode = JSRuntimeMode.Loose;
-        PdfJs = JSInterop.SetupModule(PdfInterop);
         Property("numPages", 3);
         Property("offsetWidth", 305L);
         Property("offsetHeight", 405L);

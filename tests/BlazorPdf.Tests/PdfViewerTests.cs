@@ -9,7 +9,7 @@ public class PdfViewerTests : PdfJsTestContext
 {
     private async Task<IRenderedComponent<PdfViewer>> RenderLoaded()
     {
-        var cut = Render<PdfViewer>(p => p.Add(v => v.DownloadName, "report.pdf"));
+        var cut = Render<PdfViewer>();
         await cut.InvokeAsync(() => cut.Instance.LoadData(Pdf));
         return cut;
     }
