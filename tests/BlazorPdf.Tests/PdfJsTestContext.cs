@@ -2,6 +2,8 @@ using Anum.Blazor.JsStorage;
 using Bunit;
 using Ishtar.Modals.Abstractions.Interfaces;
 using Ishtar.Modals.Base;
+using Microsoft.AspNetCore.Components;
+using Microsoft.AspNetCore.Components.Web;
 using Microsoft.Extensions.DependencyInjection;
 
 namespace BlazorPdf.Tests;
@@ -49,6 +51,24 @@ public abstract class PdfJsTestContext : BunitContext
                 await Task.Delay(20);
             }
         }
+    }
+
+    // pdf.js refuses a second render on a canvas that is still rendering: a page change made meanwhile waits for it.
+    protected async Task PageChangeWaitsForTheRunningRender<TViewer>(Func<TViewer, Task> loadData) where TViewer : IComponent
+    {
+        var render = JSInterop.SetupVoid("renderPage", _ => true);
+        var cut = Render<TViewer>();
+        var loading = cut.InvokeAsync(() => loadData(cut.Instance));
+        await Eventually(() => Assert.Single(Calls("renderPage")));
+
+        await cut.Find(".fa-chevron-up").ClickAsync(new MouseEventArgs());
+        await Task.Delay(300);
+        Assert.Single(Calls("renderPage"));
+
+        render.SetVoidResult();
+        await loading;
+        await Eventually(() => Assert.Equal(2, Calls("renderPage").Count));
+        Assert.Equal(2, LastArgument("getPage", 1));
     }
 
     protected object? LastArgument(string identifier, int index) => Calls(identifier)[^1].Arguments[index];

@@ -26,4 +26,7 @@ public class PdfViewerPanZoomTests : PdfJsTestContext
         Assert.Single(Calls("zoomOut"));
         Assert.Equal(2, Calls("reset").Count);
     }
+
+    [Fact]
+    public Task A_page_change_during_a_render_waits_for_it() => PageChangeWaitsForTheRunningRender<PdfViewerPanZoom>(viewer => viewer.LoadData(Pdf));
 }

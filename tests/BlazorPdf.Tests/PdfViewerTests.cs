@@ -52,6 +52,9 @@ public class PdfViewerTests : PdfJsTestContext
     }
 
     [Fact]
+    public Task A_page_change_during_a_render_waits_for_it() => PageChangeWaitsForTheRunningRender<PdfViewer>(viewer => viewer.LoadData(Pdf));
+
+    [Fact]
     public async Task Zoom_stays_within_50_and_400_and_the_render_scale_follows_it()
     {
         var cut = await RenderLoaded();

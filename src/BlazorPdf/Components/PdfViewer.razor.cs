@@ -256,7 +256,15 @@ namespace BlazorPdf.Components
                 return;
             }
 
-            await LoadPage();
+            await _loadPageSemaphore.WaitAsync();
+            try
+            {
+                await LoadPage();
+            }
+            finally
+            {
+                _loadPageSemaphore.Release(1);
+            }
         }
         async Task DownloadDocument()
         {

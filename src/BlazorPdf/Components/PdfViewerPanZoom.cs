@@ -260,7 +260,15 @@ public class PdfViewerPanZoom : ComponentBase
             return;
         }
 
-        await LoadPage();
+        await _loadPageSemaphore.WaitAsync();
+        try
+        {
+            await LoadPage();
+        }
+        finally
+        {
+            _loadPageSemaphore.Release();
+        }
     }
 
     private async Task DownloadDocument()
