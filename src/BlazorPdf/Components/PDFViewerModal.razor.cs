@@ -1,4 +1,3 @@
-using BlazorModals.Models;
 using Ishtar.Modals.Abstractions.Models;
 using Ishtar.Modals.Base;
 using Microsoft.AspNetCore.Components;
@@ -22,7 +21,7 @@ namespace BlazorPdf.Components
             __builder.OpenComponent<ModalLayout>(0);
             __builder.AddAttribute(1, "Header", (RenderFragment)((__builder) =>
             {
-                __builder.AddContent(2, ((BasicModalData)Context)?.Title);
+                __builder.AddContent(2, Context?.Title);
             })
             );
 
@@ -35,7 +34,7 @@ namespace BlazorPdf.Components
 
             __builder.AddAttribute(7, "Footer", (RenderFragment)(__builder=>{
                 __builder.OpenElement(8, "button");
-                __builder.AddAttribute(9, "onclick", (Action)_onclickOk);
+                __builder.AddAttribute(9, "onclick", _onclickOk);
                 __builder.AddAttribute(10, "class", "btn backgroundMainColor");
 
                 if(Context?.ValidationButton !=null)

@@ -113,7 +113,7 @@ namespace BlazorPdf.Components
             __builder.OpenElement(69, "div");
             __builder.AddAttribute(70, "class", "fa fa-download pdf-viewer-icon");
             __builder.AddAttribute(71, "title", "Télécharger le document");
-            __builder.AddAttribute(72, "onclick", EventCallback.Factory.Create<MouseEventArgs>(this, (Func<Task>)DownloadDocument));
+            __builder.AddAttribute(72, "onclick", EventCallback.Factory.Create<MouseEventArgs>(this, DownloadDocument));
             __builder.AddAttribute(73, CssScope);
             __builder.CloseElement();
             __builder.CloseElement();
