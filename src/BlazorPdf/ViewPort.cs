@@ -28,10 +28,8 @@ public class PdfJsViewPort
 
     public async Task Update()
     {
-        double x = await _domHelper.GetProperty<double>(_jsViewPort, "width");
-        this.Width = x;
-        x = await _domHelper.GetProperty<double>(_jsViewPort, "height");
-        this.Heigth = x;
+        Width = await _domHelper.GetProperty<double>(_jsViewPort, "width");
+        Heigth = await _domHelper.GetProperty<double>(_jsViewPort, "height");
     }
 
 }

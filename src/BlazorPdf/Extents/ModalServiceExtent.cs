@@ -13,15 +13,13 @@ public static class ModalServiceExtent
         string validationButton = "OK")
     {
 
-        PDFViewerModal.PdfModalContext y = new PDFViewerModal.PdfModalContext()
+        return await service.ShowModal<PDFViewerModal, PDFViewerModal.PdfModalContext>(new PDFViewerModal.PdfModalContext()
         {
             Title = title,
             PdfUrl = pdfUrl,
             ValidationButton = validationButton,
             CloseOnClickOutside = true,
-        };
-
-        return await service.ShowModal<PDFViewerModal, PDFViewerModal.PdfModalContext>(y);
+        });
     }
 
 }

@@ -105,7 +105,7 @@ public class PdfCanvasElement : ICanvasElement
             LeftCorner == null ||
             _currentPage == null || 
             canvas.Canvas == null ||
-            canvas?.DomHelper == null ||
+            canvas.DomHelper == null ||
             canvas.CanvasContext == null)
             return;
 
@@ -140,7 +140,7 @@ public class PdfCanvasElement : ICanvasElement
             _needToRenderCanvas = false;
         }
 
-        await (canvas.CanvasContext?.DrawImageAsync(RenderCanvas!, 0, 0, Width, Height, LeftCorner.X, LeftCorner.Y, Width, Height))!;
+        await canvas.CanvasContext.DrawImageAsync(RenderCanvas, 0, 0, Width, Height, LeftCorner.X, LeftCorner.Y, Width, Height);
 
         NeedToRedraw = false;
     }
@@ -149,10 +149,8 @@ public class PdfCanvasElement : ICanvasElement
     {
         if (LeftCorner == null) return false;
 
-        var leftCorner = LeftCorner;
-
-        if (x >= leftCorner.X && x <= leftCorner.X + Width &&
-            y >= leftCorner.Y && y <= leftCorner.Y + Height)
+        if (x >= LeftCorner.X && x <= LeftCorner.X + Width &&
+            y >= LeftCorner.Y && y <= LeftCorner.Y + Height)
         {
             return true;
         }

@@ -52,8 +52,7 @@ public class PdfJsDocument
     public async Task<PdfjsPage> GetPage(int pageNumber)
     {
         var jsPdfPage = await _pdfJsInterop.GetPage(_jsDocument!, pageNumber);
-        var page = new PdfjsPage(_js, jsPdfPage, _pdfJsInterop, _domHelper);
-        return page;
+        return new PdfjsPage(_js, jsPdfPage, _pdfJsInterop, _domHelper);
     }
 
 }
