@@ -246,13 +246,13 @@ public class PdfViewerPanZoom : ComponentBase
         await _loadPageCancellation.CancelAsync();
 
         _loadPageCancellation = new CancellationTokenSource();
-        var _token = _loadPageCancellation.Token;
+        var token = _loadPageCancellation.Token;
 
         _loadPageSemaphore.Release();
 
         try
         {
-            await Task.Delay(100, _token);
+            await Task.Delay(100, token);
         }
         catch
         {
