@@ -79,7 +79,7 @@ namespace BlazorPdf.Components
             __builder.AddAttribute(45, "id", "zoomrange");
             __builder.AddAttribute(46, "type", "range");
             __builder.AddAttribute(47, "min", "0");
-            __builder.AddAttribute(48, "max", "400");
+            __builder.AddAttribute(48, "max", _maxZoom);
             __builder.AddAttribute(49, "step", "1");
             __builder.AddAttribute(50, "style", "width: 100%");
             __builder.AddAttribute(51, "value", BindConverter.FormatValue(_zoom));
